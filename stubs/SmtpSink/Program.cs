@@ -10,7 +10,7 @@ using var server = Configuration.Configure().WithAddress(IPAddress.Loopback).Wit
 
 server.MessageReceived += (_, e) =>
 {
-    Console.WriteLine($"Mail from {e.Message.FromAddress} to {string.Join(", ", e.Message.ToAddresses.Select(x => x.ToString()))}");
+    Console.WriteLine($"Mail from {e.Message.FromAddress} to {string.Join(", ", e.Message.ToAddresses.Concat(e.Message.CcAddresses).Concat(e.Message.BccAddresses))}");
     Console.WriteLine(e.Message.Data);
 };
 
